@@ -103,6 +103,10 @@ public partial class Inventory_DocumentTemplate_EditMultiMaterials : System.Web.
             }
 
             InvId = Convert.ToInt32(Request.QueryString["InvenID"]);
+            IPServer = System.Configuration.ConfigurationManager.AppSettings["IPServer"];
+            DBName = System.Configuration.ConfigurationManager.AppSettings["DBName"];
+            if (InvId != 1)
+                objCnnHQ = objDBHQ.EstablishConnection(IPServer, DBName);
 
             requestFormID = Request.QueryString["requestFormID"];
 
@@ -113,7 +117,7 @@ public partial class Inventory_DocumentTemplate_EditMultiMaterials : System.Web.
                 RequestDocumentTypeID = Convert.ToInt32(Request.QueryString["RequestDocumentTypeID"]);
 
             if (Microsoft.VisualBasic.Information.IsNumeric(Request.QueryString["TranferDocumentTypeID"]))
-                RequestDocumentTypeID = Convert.ToInt32(Request.QueryString["TranferDocumentTypeID"]);
+                TranferDocumentTypeID = Convert.ToInt32(Request.QueryString["TranferDocumentTypeID"]);
 
             if (Microsoft.VisualBasic.Information.IsNumeric(Request.QueryString["DocumentShopID"]))
             {
@@ -233,6 +237,7 @@ public partial class Inventory_DocumentTemplate_EditMultiMaterials : System.Web.
                     }
 
 
+                    LoadNewDocument(DocumentShopID, DocumentID, 0, 0, ref resultText);
                     this.UpdateMaterialInDocDetial(DocumentID, DocumentShopID, MaterialID, Convert.ToInt32(Data[2]), Qty1, Convert.ToInt32(Data[3]), ref resultText);
                 }
                 else if (Convert.ToDouble(Request.QueryString["Action"]) == 5)
@@ -686,7 +691,7 @@ public partial class Inventory_DocumentTemplate_EditMultiMaterials : System.Web.
         DataTable dtForecastByUnit = new DataTable();
 
         string tableName;
-        tableName = CLRUtility.Utilitys.GenerateGUID().Replace("-", "");
+        tableName = "t" + CLRUtility.Utilitys.GenerateGUID().Replace("-", "");
 
         int avgDocumentTypeID, avgShopID;
         int.TryParse(Request.QueryString["DocumentTypeID"], out avgDocumentTypeID);
