@@ -69,6 +69,7 @@ public class PageTests
         string location = WebUtility.UrlDecode(response.Headers.Location.ToString());
         documentID = int.Parse(Regex.Match(location, "DocumentID=(\\d+)").Groups[1].Value);
         Assert.Contains("Action=2&DocumentID=" + documentID + "&DocumentShopID=" + inventoryID, location);
+        Assert.Contains("&RequestDocumentTypeID=17&TranferDocumentTypeID=1002&", location);
         return location.Substring(location.IndexOf('?') + 1);
     }
 
@@ -130,5 +131,85 @@ public class PageTests
         string again = Text(Click(query, "btnCancel"));
         Assert.Contains("<span id=\"msgResponse\" style=\"color:Red;\">This document is already cancelled</span>", again);
         Assert.Contains("<td>M003</td>", again);
+    }
+
+    [Fact]
+    public void LoadSavesTheEditedMaterialsIntoThePurchaseOrder()
+    {
+        string query = NewDocument(1, 1, 1, out int documentID);
+        string html = Text(Click(query, "btnDoload", "txt_1_0", "2", "txt_p_0", "110", "ddlVAT_0", "2", "txt_1_2", "4"));
+        Assert.Contains("window.parent.opener.document.location.href='X.aspx?Action=1", html);
+        Assert.Contains("&DocumentID=" + documentID + "&DocumentShopID=1';window.close();", html);
+        Assert.Equal(new[] { 2m, 4m }, Amounts(documentID, 1));
+        DataRow header = Query("SELECT * FROM document WHERE documentid=@p0 AND shopid=1", documentID).Rows[0];
+        Assert.Equal(new[] { 2, 3, 1, 2, 30 }, new[] { "documentstatus", "vendorgroupid", "vendorshopid", "creditterm", "creditday" }.Select(c => Convert.ToInt32(header[c])));
+        DataTable saved = Query("SELECT productid, productpriceperunit, productvattype FROM docdetail WHERE documentid=@p0 AND shopid=1 ORDER BY productid", documentID);
+        Assert.Equal("1 110.0000 2|3 60.0000 2", string.Join("|", saved.Rows.Cast<DataRow>().Select(r => string.Join(" ", r.ItemArray))));
+        Assert.Contains("value=\"2.00\"", Html("Action=6" + query.Substring(8)));
+    }
+
+    // At the branch, so that the head office's stock stays as the sample data has it
+    [Fact]
+    public void Action99SavesTheDirectReceiveOrder()
+    {
+        NewDocument(39, 1, 2, out int documentID);
+        var form = new Dictionary<string, string> { { "hdfTotalRecord", "3" } };
+        for (int i = 0; i < 3; i++)
+        {
+            form["hdf_m1_" + i] = Convert.ToString(i + 1);
+            form["hdf_u1_" + i] = new[] { "2", "4", "6" }[i];
+            form["txt_1_" + i] = Convert.ToString(i);
+            form["txt_p_" + i] = "10";
+            form["ddlVAT_" + i] = "1";
+        }
+        string html = Text(Send("Action=99&documentTypeID=39&DocumentID=" + documentID + "&DocumentShopID=2&InvenID=2&TemplateID=1&TemplateShopID=1&requestFormID=X", form));
+        Assert.Contains("window.close();", html);
+        Assert.Equal(new[] { 1m, 2m }, Amounts(documentID, 2));
+        Assert.Equal(2, Convert.ToInt32(Query("SELECT documentstatus FROM document WHERE documentid=@p0 AND shopid=2", documentID).Rows[0][0]));
+        Assert.Equal(2, Query("SELECT * FROM docdetail WHERE documentid=@p0 AND shopid=2 AND productpriceperunit=10 AND productvattype=1", documentID).Rows.Count);
+    }
+
+    [Fact]
+    public void BranchTransferRequestGoesThroughTheHeadOffice()
+    {
+        string query = NewDocument(17, 2, 2, out int documentID);
+        Assert.Contains("<td>M001</td>", Html(query));
+        Assert.Contains("window.close();", Text(Click(query, "btnDoload", "txt_1_1", "6")));
+        Assert.Equal(new[] { 6m }, Amounts(documentID, 2));
+    }
+
+    [Fact]
+    public void ChangeOneAmount()
+    {
+        NewDocument(17, 2, 1, out int documentID);
+        string query = "Action=1&DocumentID=" + documentID + "&DocumentShopID=1&documentTypeID=17&InvenID=1&id=x_1_2_4&Qty=";
+        Send(query + "5");
+        Assert.Equal(new[] { 0m, 5m }, Amounts(documentID, 1));
+        Send(query);
+        Assert.Equal(new[] { 0m, 0m }, Amounts(documentID, 1));
+    }
+
+    [Fact]
+    public void ChangeOfARowOutsideTheListOrOfAnotherMaterialChangesNothing()
+    {
+        NewDocument(17, 2, 1, out int documentID);
+        string query = "Action=1&DocumentID=" + documentID + "&DocumentShopID=1&documentTypeID=17&InvenID=1&Qty=5&id=x_";
+        Assert.Equal(HttpStatusCode.OK, Send(query + "2_1_2").StatusCode);
+        Send(query + "0_2_4");
+        Assert.Equal(new[] { 0m, 0m }, Amounts(documentID, 1));
+    }
+
+    [Fact]
+    public void PurchaseForecastProposesTheLargeUnitAmount()
+    {
+        string query = NewDocument(1, 1, 1, out int documentID).Replace("requestFormID=X", "requestFormID=PurchaseDocument_New");
+        string html = Html(query);
+        Assert.Contains("<td>M001</td><td>Soda Water</td><td style=\"text-align:right;\">48.00</td><td style=\"text-align:right;\">100.00</td><td style=\"text-align:right;\">52.00</td><td>Case</td>", html);
+        Assert.Contains("id=\"txt_1_0\" value=\"3.00\"", html);
+        Assert.Contains("<td>24  Case : Case</td>", html);
+        Assert.Contains("<td>Sugar</td><td style=\"text-align:right;\">5,000.00</td><td style=\"text-align:right;\">3,000.00</td><td style=\"text-align:right;\">0</td>", html);
+        Assert.Contains("id=\"txt_1_1\" value=\"0.00\"", html);
+        Send("Action=1&DocumentID=" + documentID + "&DocumentShopID=1&documentTypeID=1&InvenID=1&id=x_0_1_2&Qty=7");
+        Assert.Contains("id=\"txt_1_0\" value=\"7.00\"", Html("Action=6" + query.Substring(8)));
     }
 }
