@@ -64,7 +64,7 @@ public class PageTests
     // Job 1 and 2: a new document from a template; gives the Action=2 query that the page redirects to, and the new document's id
     static string NewDocument(int documentTypeID, int templateID, int inventoryID, out int documentID)
     {
-        var response = Send("Action=5&documentTypeID=" + documentTypeID + "&documentID=" + templateID + "&documentShopID=1&InvenID=" + inventoryID + "&requestFormID=X");
+        var response = Send("Action=5&documentTypeID=" + documentTypeID + "&documentID=" + templateID + "&documentShopID=1&InvenID=" + inventoryID + "&requestFormID=X&RequestDocumentTypeID=17&TranferDocumentTypeID=1002");
         Assert.Equal(HttpStatusCode.Found, response.StatusCode);
         string location = WebUtility.UrlDecode(response.Headers.Location.ToString());
         documentID = int.Parse(Regex.Match(location, "DocumentID=(\\d+)").Groups[1].Value);

@@ -142,6 +142,7 @@ namespace POSInventoryPOROModule
             return LoadDocumentDetail(documentID, inventoryID, false, 0, 0, ref docData, ref resultText);
         }
 
+        // Keeps the row's price, discount and VAT
         public bool UpdateDocDetailForTransferRequest(ref Document_Data docData, int indexList, int materialID, decimal amount, int unitID, ref string resultText)
         {
             if (!CheckDocDetail(docData, indexList, materialID, ref resultText))
@@ -149,9 +150,7 @@ namespace POSInventoryPOROModule
                 return false;
             }
             DocumentDetail_Data detail = docData.DocDetailList[indexList];
-            detail.Amount = amount;
-            detail.UnitID = unitID;
-            return UpdateDocDetail(detail, ref resultText);
+            return UpdateDocDetailForRODocument(ref docData, indexList, materialID, amount, unitID, detail.PricePerUnit, detail.DiscountAmount, detail.DiscountPercent, detail.MaterialVATType, ref resultText);
         }
 
         public bool UpdateDocDetailForRODocument(ref Document_Data docData, int indexList, int materialID, decimal amount, int unitID, decimal price, decimal discountAmount, decimal discountPercent, int vatType, ref string resultText)
@@ -167,7 +166,13 @@ namespace POSInventoryPOROModule
             detail.DiscountAmount = discountAmount;
             detail.DiscountPercent = discountPercent;
             detail.MaterialVATType = vatType;
-            return UpdateDocDetail(detail, ref resultText);
+            if (!objDB.sqlExecute("UPDATE docdetailtemp SET productamount=@p0, productunit=@p1, productpriceperunit=@p2, productdiscount=@p3, productdiscountpercent=@p4, productvattype=@p5 WHERE docdetailid=@p6",
+                objCnn, amount, unitID, price, discountAmount, discountPercent, vatType, detail.DocDetailID))
+            {
+                resultText = "Cannot update the material";
+                return false;
+            }
+            return true;
         }
 
         bool CheckDocDetail(Document_Data docData, int indexList, int materialID, ref string resultText)
@@ -175,17 +180,6 @@ namespace POSInventoryPOROModule
             if (indexList < 0 || indexList >= docData.DocDetailList.Count || docData.DocDetailList[indexList].MaterialID != materialID)
             {
                 resultText = "Material not found in the document";
-                return false;
-            }
-            return true;
-        }
-
-        bool UpdateDocDetail(DocumentDetail_Data detail, ref string resultText)
-        {
-            if (!objDB.sqlExecute("UPDATE docdetailtemp SET productamount=@p0, productunit=@p1, productpriceperunit=@p2, productdiscount=@p3, productdiscountpercent=@p4, productvattype=@p5 WHERE docdetailid=@p6",
-                objCnn, detail.Amount, detail.UnitID, detail.PricePerUnit, detail.DiscountAmount, detail.DiscountPercent, detail.MaterialVATType, detail.DocDetailID))
-            {
-                resultText = "Cannot update the material";
                 return false;
             }
             return true;
