@@ -1093,6 +1093,7 @@ public partial class Inventory_DocumentTemplate_EditMultiMaterials : System.Web.
     protected void Page_Unload(object sender, EventArgs e)
     {
         objCnn.Close();
+        objCnnHQ.Close();
     }
 
 
