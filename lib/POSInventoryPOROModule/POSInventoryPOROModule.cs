@@ -46,15 +46,11 @@ namespace POSInventoryPOROModule
     {
         CDBUtil objDB;
         MySqlConnection objCnn;
-        int staffID, inventoryID, langID;
 
         public POSInventoryPOROModule(CDBUtil objDB, MySqlConnection objCnn, int staffID, int inventoryID, int langID)
         {
             this.objDB = objDB;
             this.objCnn = objCnn;
-            this.staffID = staffID;
-            this.inventoryID = inventoryID;
-            this.langID = langID;
         }
 
         public bool LoadDocumentDetail(int documentID, int documentShopID, bool unused, int oldDocumentID, int oldShopID, ref Document_Data docData, ref string resultText)
