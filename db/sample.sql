@@ -15,4 +15,4 @@ INSERT INTO document (documentid, shopid, documenttypeid, documentdate, document
 INSERT INTO docdetail VALUES (1, 1, 1, 2, 2, 120, 0, 0, 1), (1, 1, 2, 5, 4, 30, 0, 0, 0);
 INSERT INTO docdetailtemp (documentid, shopid, productid, productamount, productunit, productpriceperunit, productvattype) VALUES
   (1, 1, 1, 2, 2, 120, 1), (1, 1, 2, 5, 4, 30, 0), (2, 1, 1, 3, 2, 120, 1), (2, 1, 2, 10, 4, 30, 0), (2, 1, 3, 4, 6, 60, 2);
-INSERT INTO Zenvovex_EstimatePurchaseByUnitSetting VALUES (1, 1, 2, 100, 'Case', 24), (2, 3, 4, 3000, 'Kilogram', 1000);
+INSERT INTO Zenvovex_EstimatePurchaseByUnitSetting VALUES (1, 1, 2, 100, 'Bottle', 'Case', 24), (2, 3, 4, 3000, 'Gram', 'Kilogram', 1000);

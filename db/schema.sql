@@ -28,4 +28,4 @@ CREATE TABLE docdetail (documentid INT NOT NULL, shopid INT NOT NULL, productid 
 CREATE TABLE documentaverage (documenttypeid INT NOT NULL, documentmonth INT NOT NULL, documentyear INT NOT NULL, shopid INT NOT NULL);
 CREATE TABLE Zenvovex_EstimatePurchase (materialid INT NOT NULL PRIMARY KEY);
 CREATE TABLE Zenvovex_EstimatePurchaseByUnitSetting (materialid INT NOT NULL, unitsmallid INT NOT NULL, unitlargeid INT NOT NULL,
-  UnitsmallAmount DECIMAL(18,4) NOT NULL, UnitLargeName VARCHAR(50) NOT NULL, UnitSmallRatio INT NOT NULL, PRIMARY KEY (materialid, unitsmallid, unitlargeid));
+  UnitsmallAmount DECIMAL(18,4) NOT NULL, UnitSmallName VARCHAR(50) NOT NULL, UnitLargeName VARCHAR(50) NOT NULL, UnitSmallRatio INT NOT NULL, PRIMARY KEY (materialid, unitsmallid, unitlargeid));

@@ -380,7 +380,7 @@ public partial class Inventory_DocumentTemplate_EditMultiMaterials : System.Web.
         where = "";
 
         DateTime prevDateFrom = DateTime.Now.AddMonths(-1);
-        DateTime prevDateTo = new DateTime(DateTime.Now.Year, DateTime.Now.AddMonths(-1).Month, DateTime.Now.AddMonths(-1).Day); ;
+        DateTime prevDateTo = new DateTime(DateTime.Now.AddMonths(-1).Year, DateTime.Now.AddMonths(-1).Month, DateTime.Now.AddMonths(-1).Day); ;
 
         if (Request.Form["ddlDisplay"] == null)
         {
@@ -475,7 +475,7 @@ public partial class Inventory_DocumentTemplate_EditMultiMaterials : System.Web.
         }
 
 
-        report.Append("<table class=\"adminlist\" cellspacing\"1\">");
+        report.Append("<table class=\"adminlist\" cellspacing=\"1\">");
         report.Append("<thead>");
         report.Append("<tr style=\"height:30px;\">");
         report.Append("<th style=\"width:5%;\">#</th>");
@@ -491,7 +491,7 @@ public partial class Inventory_DocumentTemplate_EditMultiMaterials : System.Web.
         }
         report.Append("<th nowrap=\"nowrap\" style=\"width:10%;\">" + lh5.Text + "</th>");
         report.Append("</tr>");
-        report.Append("<thead>");
+        report.Append("</thead>");
         report.Append("<tbody>");
 
         if (objData.Count > 0)
@@ -655,7 +655,7 @@ public partial class Inventory_DocumentTemplate_EditMultiMaterials : System.Web.
 
 
         DateTime prevDateFrom = DateTime.Now.AddMonths(-1);
-        DateTime prevDateTo = new DateTime(DateTime.Now.Year, DateTime.Now.AddMonths(-1).Month, DateTime.Now.AddMonths(-1).Day); ;
+        DateTime prevDateTo = new DateTime(DateTime.Now.AddMonths(-1).Year, DateTime.Now.AddMonths(-1).Month, DateTime.Now.AddMonths(-1).Day); ;
 
         if (Request.Form["ddlDisplay"] == null)
         {
@@ -757,7 +757,7 @@ public partial class Inventory_DocumentTemplate_EditMultiMaterials : System.Web.
 
 
 
-        report.Append("<table class=\"adminlist\" cellspacing\"1\">");
+        report.Append("<table class=\"adminlist\" cellspacing=\"1\">");
         report.Append("<thead>");
         report.Append("<tr style=\"height:30px;\">");
         report.Append("<th style=\"width:5%;\">#</th>");
@@ -770,7 +770,7 @@ public partial class Inventory_DocumentTemplate_EditMultiMaterials : System.Web.
         report.Append("<th nowrap=\"nowrap\" style=\"width:10%;\">ยอดสั่งหน่วยใหญ่</th>");
         report.Append("<th nowrap=\"nowrap\" style=\"width:10%;\">หน่วยใหญ่</th>");
         report.Append("</tr>");
-        report.Append("<thead>");
+        report.Append("</thead>");
         report.Append("<tbody>");
 
         if (objData.Count > 0)
@@ -862,7 +862,7 @@ public partial class Inventory_DocumentTemplate_EditMultiMaterials : System.Web.
                     {
                         pqty = Convert.ToDecimal(result[0]["UnitsmallAmount"]);
                         report.Append("<td style=\"text-align:right;\">" + pqty.ToString(formatObject.MaterialQtyFormat, InvC) + "</td>");
-                        unit_small = Convert.ToString(result[0]["UnitLargeName"]);
+                        unit_small = Convert.ToString(result[0]["UnitSmallName"]);
                     }
                     else
                     {
@@ -888,7 +888,7 @@ public partial class Inventory_DocumentTemplate_EditMultiMaterials : System.Web.
                     {
                         if (amt_smallunit > 0)
                         {
-                            amt_largeunit = Math.Round(amt_smallunit / Convert.ToDecimal(result[0]["UnitSmallRatio"]) + 0.5M);
+                            amt_largeunit = Math.Ceiling(amt_smallunit / Convert.ToDecimal(result[0]["UnitSmallRatio"]));
                         }
                         else
                         {
@@ -1194,7 +1194,7 @@ public partial class Inventory_DocumentTemplate_EditMultiMaterials : System.Web.
 
         if (LoadNewDocument(DocumentShopID, DocumentID, 0, 0, ref resultText) && TotalRecord > 0)
         {
-            for (i = 0; i <= TotalRecord; ++i)
+            for (i = 0; i < TotalRecord; ++i)
             {
                 ddlVatType = 0;
                 MaterialID = Convert.ToInt32(Request.Form["hdf_m1_" + Convert.ToString(i)]);
@@ -1228,7 +1228,14 @@ public partial class Inventory_DocumentTemplate_EditMultiMaterials : System.Web.
                         }
                         else
                         {
-                            price = Convert.ToDecimal(Request.Form["txt_p_" + Convert.ToString(i)]);
+                            if (Information.IsNumeric(Request.Form["txt_p_" + Convert.ToString(i)]))
+                            {
+                                price = Convert.ToDecimal(Request.Form["txt_p_" + Convert.ToString(i)]);
+                            }
+                            else
+                            {
+                                price = 0;
+                            }
                             ddlVatType = Convert.ToInt32(Request.Form["ddlVAT_" + Convert.ToString(i)]);
                         }
 
@@ -1303,8 +1310,10 @@ public partial class Inventory_DocumentTemplate_EditMultiMaterials : System.Web.
                     vendorId = Convert.ToInt32(dtVendor.Rows[0]["vendorid"]);
                     vendorGroupId = Convert.ToInt32(dtVendor.Rows[0]["vendorgroupid"]);
                     vendorShopId = Convert.ToInt32(dtVendor.Rows[0]["shopid"]);
-                    creditDay = Convert.ToInt32(dtVendor.Rows[0]["VendorCreditDay"]);
-                    creditTerm = Convert.ToInt32(dtVendor.Rows[0]["VendorTermOfPayment"]);
+                    if (!Microsoft.VisualBasic.Information.IsDBNull(dtVendor.Rows[0]["VendorCreditDay"]))
+                        creditDay = Convert.ToInt32(dtVendor.Rows[0]["VendorCreditDay"]);
+                    if (!Microsoft.VisualBasic.Information.IsDBNull(dtVendor.Rows[0]["VendorTermOfPayment"]))
+                        creditTerm = Convert.ToInt32(dtVendor.Rows[0]["VendorTermOfPayment"]);
                 }
 
                 if (LoadNewDocument(DocumentShopID, DocumentID, 0, 0, ref resultText))

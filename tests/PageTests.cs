@@ -137,14 +137,14 @@ public class PageTests
     public void LoadSavesTheEditedMaterialsIntoThePurchaseOrder()
     {
         string query = NewDocument(1, 1, 1, out int documentID);
-        string html = Text(Click(query, "btnDoload", "txt_1_0", "2", "txt_p_0", "110", "ddlVAT_0", "2", "txt_1_2", "4"));
+        string html = Text(Click(query, "btnDoload", "txt_1_0", "2", "txt_p_0", "110", "ddlVAT_0", "2", "txt_1_2", "4", "txt_p_2", ""));
         Assert.Contains("window.parent.opener.document.location.href='X.aspx?Action=1", html);
         Assert.Contains("&DocumentID=" + documentID + "&DocumentShopID=1';window.close();", html);
         Assert.Equal(new[] { 2m, 4m }, Amounts(documentID, 1));
         DataRow header = Query("SELECT * FROM document WHERE documentid=@p0 AND shopid=1", documentID).Rows[0];
         Assert.Equal(new[] { 2, 3, 1, 2, 30 }, new[] { "documentstatus", "vendorgroupid", "vendorshopid", "creditterm", "creditday" }.Select(c => Convert.ToInt32(header[c])));
         DataTable saved = Query("SELECT productid, productpriceperunit, productvattype FROM docdetail WHERE documentid=@p0 AND shopid=1 ORDER BY productid", documentID);
-        Assert.Equal("1 110.0000 2|3 60.0000 2", string.Join("|", saved.Rows.Cast<DataRow>().Select(r => string.Join(" ", r.ItemArray))));
+        Assert.Equal("1 110.0000 2|3 0.0000 2", string.Join("|", saved.Rows.Cast<DataRow>().Select(r => string.Join(" ", r.ItemArray))));
         Assert.Contains("value=\"2.00\"", Html("Action=6" + query.Substring(8)));
     }
 
@@ -162,7 +162,9 @@ public class PageTests
             form["txt_p_" + i] = "10";
             form["ddlVAT_" + i] = "1";
         }
+        Query("UPDATE vendors SET vendorcreditday=NULL WHERE vendorid=1");
         string html = Text(Send("Action=99&documentTypeID=39&DocumentID=" + documentID + "&DocumentShopID=2&InvenID=2&TemplateID=1&TemplateShopID=1&requestFormID=X", form));
+        Query("UPDATE vendors SET vendorcreditday=30 WHERE vendorid=1");
         Assert.Contains("window.close();", html);
         Assert.Equal(new[] { 1m, 2m }, Amounts(documentID, 2));
         Assert.Equal(2, Convert.ToInt32(Query("SELECT documentstatus FROM document WHERE documentid=@p0 AND shopid=2", documentID).Rows[0][0]));
@@ -204,11 +206,15 @@ public class PageTests
     {
         string query = NewDocument(1, 1, 1, out int documentID).Replace("requestFormID=X", "requestFormID=PurchaseDocument_New");
         string html = Html(query);
-        Assert.Contains("<td>M001</td><td>Soda Water</td><td style=\"text-align:right;\">48.00</td><td style=\"text-align:right;\">100.00</td><td style=\"text-align:right;\">52.00</td><td>Case</td>", html);
+        Assert.Contains("<td>M001</td><td>Soda Water</td><td style=\"text-align:right;\">48.00</td><td style=\"text-align:right;\">100.00</td><td style=\"text-align:right;\">52.00</td><td>Bottle</td>", html);
         Assert.Contains("id=\"txt_1_0\" value=\"3.00\"", html);
-        Assert.Contains("<td>24  Case : Case</td>", html);
+        Assert.Contains("<td>24  Bottle : Case</td>", html);
         Assert.Contains("<td>Sugar</td><td style=\"text-align:right;\">5,000.00</td><td style=\"text-align:right;\">3,000.00</td><td style=\"text-align:right;\">0</td>", html);
         Assert.Contains("id=\"txt_1_1\" value=\"0.00\"", html);
+        // 72 bottles are 3 cases
+        Query("UPDATE Zenvovex_EstimatePurchaseByUnitSetting SET UnitsmallAmount=120 WHERE materialid=1");
+        Assert.Contains("id=\"txt_1_0\" value=\"3.00\"", Html(query));
+        Query("UPDATE Zenvovex_EstimatePurchaseByUnitSetting SET UnitsmallAmount=100 WHERE materialid=1");
         Send("Action=1&DocumentID=" + documentID + "&DocumentShopID=1&documentTypeID=1&InvenID=1&id=x_0_1_2&Qty=7");
         Assert.Contains("id=\"txt_1_0\" value=\"7.00\"", Html("Action=6" + query.Substring(8)));
     }
