@@ -37,7 +37,7 @@ public partial class Inventory_DocumentTemplate_EditMultiMaterials : System.Web.
     int staffRoleID = 2;
     int documentID = 0;
     int documentShopID = 0;
-    string requestFormID = 0.ToString();
+    string requestFormID = "0";
 
     int documentTypeID = 0;
     int RequestDocumentTypeID = 0;
@@ -497,32 +497,32 @@ public partial class Inventory_DocumentTemplate_EditMultiMaterials : System.Web.
         if (objData.Count > 0)
         {
             //Count Page
-            totalRecord = (Int32)objData.Count;
+            totalRecord = objData.Count;
 
             hdfTotalrecord.Value = Convert.ToString(objData.Count);
 
             int roundValue = Convert.ToInt32(Math.Ceiling( (double) totalRecord / pageCount)) ;
-            totalPage = Convert.ToInt32(Math.Round((double)(roundValue), 0));
+            totalPage = roundValue;
 
             if (page > totalPage)
             {
                 page = totalPage;
-                startIndex = Convert.ToInt32((totalPage - 1) * Convert.ToInt32(pageCount));
+                startIndex = (totalPage - 1) * pageCount;
             }
             else
             {
-                startIndex = Convert.ToInt32((page - 1) * Convert.ToInt32(pageCount));
+                startIndex = (page - 1) * pageCount;
 
             }
 
 
             if (page == totalPage)
             {
-                endIndex = Convert.ToInt32(Convert.ToInt32(totalRecord) - 1);
+                endIndex = totalRecord - 1;
             }
             else
             {
-                endIndex = Convert.ToInt32(startIndex + (Convert.ToInt32(pageCount) - 1));
+                endIndex = startIndex + (pageCount - 1);
             }
 
             for (i = startIndex; i <= endIndex; ++i)
@@ -776,33 +776,33 @@ public partial class Inventory_DocumentTemplate_EditMultiMaterials : System.Web.
         if (objData.Count > 0)
         {
             //Count Page
-            totalRecord = (Int32)objData.Count;
+            totalRecord = objData.Count;
 
             hdfTotalrecord.Value = Convert.ToString(objData.Count);
 
 
             int roundValue = Convert.ToInt32(Math.Ceiling((double)totalRecord / pageCount));
-            totalPage = Convert.ToInt32(Math.Round((double)(roundValue), 0));
+            totalPage = roundValue;
 
             if (page > totalPage)
             {
                 page = totalPage;
-                startIndex = Convert.ToInt32((totalPage - 1) * Convert.ToInt32(pageCount));
+                startIndex = (totalPage - 1) * pageCount;
 
             }
             else
             {
-                startIndex = Convert.ToInt32((page - 1) * Convert.ToInt32(pageCount));
+                startIndex = (page - 1) * pageCount;
             }
 
 
             if (page == totalPage)
             {
-                endIndex = Convert.ToInt32(Convert.ToInt32(totalRecord) - 1);
+                endIndex = totalRecord - 1;
             }
             else
             {
-                endIndex = Convert.ToInt32(startIndex + (Convert.ToInt32(pageCount) - 1));
+                endIndex = startIndex + (pageCount - 1);
             }
 
             for (i = startIndex; i <= endIndex; ++i)
@@ -895,7 +895,7 @@ public partial class Inventory_DocumentTemplate_EditMultiMaterials : System.Web.
                             amt_largeunit = 0;
                         }
 
-                        unit_large = Convert.ToString(result[0]["UnitSmallRatio"] + "  " + unit_small + " : " + result[0]["UnitLargeName"]);
+                        unit_large = result[0]["UnitSmallRatio"] + "  " + unit_small + " : " + result[0]["UnitLargeName"];
                     }
                     else
                     {
