@@ -91,7 +91,6 @@ public partial class Inventory_DocumentTemplate_EditMultiMaterials : System.Web.
 
             List<Shop_Data> objShops = new List<Shop_Data>();
             Shops.InventoryDefault(objDB, objCnn, staffRoleID, ref objShops, ref resultText);
-            DataTable dt = new DataTable();
 
             if (Convert.ToDouble(Request.QueryString["InvenID"]) == 1)
             {
@@ -200,8 +199,6 @@ public partial class Inventory_DocumentTemplate_EditMultiMaterials : System.Web.
             
             
             docData = new POSInventoryPOROModule.Document_Data();
-            string url = "";
-            url = requestFormID + ".aspx?Action=1" + pms_url;
 
             SetLanguage();
             xUtilsFunc.FormatParam(ref formatObject, langID, objCnn);
@@ -213,7 +210,7 @@ public partial class Inventory_DocumentTemplate_EditMultiMaterials : System.Web.
                 if (Convert.ToDouble(Request.QueryString["Action"]) == 1)
                 {
                     string id = "", Qty = "";
-                    int DocumentID = 0, DocumentShopID = 0, MaterialID = 0, UnitID = 0, mDept = 0;
+                    int DocumentID = 0, DocumentShopID = 0, MaterialID = 0, mDept = 0;
                     decimal Qty1 = 0;
 
                     DocumentID = Convert.ToInt32(Request.QueryString["DocumentID"]);
@@ -320,8 +317,6 @@ public partial class Inventory_DocumentTemplate_EditMultiMaterials : System.Web.
             strPath += "\\Resources\\";
             strPath += LangFile;
 
-            int TotalList = 0;
-
             ListLangData = pRoMiSeLanguage.pRoMiSeLanguage.ListLangInfo(10009, 1, -1, langID, strPath);
             ListLangData = pRoMiSeLanguage.pRoMiSeLanguage.ListLangInfo(10009, 2, -1, langID, strPath);
             ListLangData = pRoMiSeLanguage.pRoMiSeLanguage.ListLangInfo(10009, 3, -1, langID, strPath);
@@ -355,18 +350,14 @@ public partial class Inventory_DocumentTemplate_EditMultiMaterials : System.Web.
 
     public void ShowReport(List<DocumentDetail_Data> objData)
     {
-        string where = "";
         string requestURL = "";
 
         DataTable dtDocAverage = new DataTable();
-        decimal amount;
 
         requestURL = "";
         int page;
-        string strSql;
 
         int totalRecord = 0,
-            id,
             startIndex,
             endIndex,
             totalPage = 0,
@@ -376,10 +367,6 @@ public partial class Inventory_DocumentTemplate_EditMultiMaterials : System.Web.
             pageCount = 1000;
         string qrystr = "";
 
-
-        where = "";
-
-        DateTime prevDateFrom = DateTime.Now.AddMonths(-1);
         DateTime prevDateTo = new DateTime(DateTime.Now.AddMonths(-1).Year, DateTime.Now.AddMonths(-1).Month, DateTime.Now.AddMonths(-1).Day); ;
 
         if (Request.Form["ddlDisplay"] == null)
@@ -399,12 +386,9 @@ public partial class Inventory_DocumentTemplate_EditMultiMaterials : System.Web.
             page = 1;
         }
 
-        int PageRecord = 1000;
-
         startIndex = 0;
         endIndex = 0;
         totalPage = 0;
-        int sIndexList = 0;
         sIndex = 0;
 
         int avgDocumentTypeID, avgShopID;
@@ -437,7 +421,6 @@ public partial class Inventory_DocumentTemplate_EditMultiMaterials : System.Web.
 
         //Initial bulider
         StringBuilder report = new StringBuilder();
-        string strURL = "";
         //End Initial bulider
 
         int templateSetting;
@@ -553,9 +536,6 @@ public partial class Inventory_DocumentTemplate_EditMultiMaterials : System.Web.
                 report.Append("<td style=\"text-align:center;\"><input class=\"txtMV\" name=\"txt_1_" + Convert.ToString(i) + "\" type=\"text\" id=\"txt_1_" + Convert.ToString(i) + "\" value=\"" + objData[i].Amount.ToString(formatObject.MaterialQtyFormat, InvC) + "\"  style=\"width:100%;\" ><input name=\"hdf_m1_" + Convert.ToString(i) + "\" type=\"hidden\" id=\"hdf_m1_" + Convert.ToString(i) + "\" value=\"" + Convert.ToString(objData[i].MaterialID) + "\"><input name=\"hdf_u1_" + Convert.ToString(i) + "\" type=\"hidden\" id=\"hdf_u1_" + Convert.ToString(i) + "\" value=\"" + Convert.ToString(objData[i].UnitID) + "\"><input name=\"hdf_mtn1_" + Convert.ToString(i) + "\" type=\"hidden\" id=\"hdf_mtn1_" + Convert.ToString(i) + "\" value=\"" + objData[i].Amount.ToString(formatObject.MaterialQtyFormat, InvC) + "\"><input name=\"hdf_mtm1_" + Convert.ToString(i) + "\" type=\"hidden\" id=\"hdf_mtm1_" + Convert.ToString(i) + "\" value=\"" + objData[i].Amount.ToString(formatObject.MaterialQtyFormat, InvC) + "\"></td>");                                
                 if (templateSetting == 1)
                 {
-                    string vendorGroupID = "";
-                    string vendorShopID = "";
-
                     if (docData.DocumentTypeProperty.CanEditDocDetailOnlyAmount == 1)
                     {
                         report.Append("<td style=\"text-align:center;\">" + objData[i].PricePerUnit.ToString(formatObject.MaterialQtyFormat, InvC) + "<input name=\"hdf_p_" + Convert.ToString(i) + "\" type=\"hidden\" id=\"hdf_p_" + Convert.ToString(i) + "\" value=\"" + objData[i].PricePerUnit.ToString(formatObject.MaterialQtyFormat, InvC) + "\"></td>");
@@ -631,19 +611,15 @@ public partial class Inventory_DocumentTemplate_EditMultiMaterials : System.Web.
 
     public void ShowReportByForecase(List<DocumentDetail_Data> objData)
     {
-        string where = "";
         string requestURL = "";
 
         DataTable dtDocAverage = new DataTable();
         DataTable dtStock = new DataTable();
-        decimal amount;
 
         requestURL = "";
         int page;
-        string strSql;
 
         int totalRecord = 0,
-            id,
             startIndex,
             endIndex,
             totalPage = 0,
@@ -654,7 +630,6 @@ public partial class Inventory_DocumentTemplate_EditMultiMaterials : System.Web.
         string qrystr = "";
 
 
-        DateTime prevDateFrom = DateTime.Now.AddMonths(-1);
         DateTime prevDateTo = new DateTime(DateTime.Now.AddMonths(-1).Year, DateTime.Now.AddMonths(-1).Month, DateTime.Now.AddMonths(-1).Day); ;
 
         if (Request.Form["ddlDisplay"] == null)
@@ -674,17 +649,13 @@ public partial class Inventory_DocumentTemplate_EditMultiMaterials : System.Web.
             page = 1;
         }
 
-        int PageRecord = 1000;
-
         startIndex = 0;
         endIndex = 0;
         totalPage = 0;
-        int sIndexList = 0;
         sIndex = 0;
 
         //Initial bulider
         StringBuilder report = new StringBuilder();
-        string strURL = "";
         //End Initial bulider
 
         DataTable dtForecast = new DataTable();
@@ -1150,7 +1121,6 @@ public partial class Inventory_DocumentTemplate_EditMultiMaterials : System.Web.
         int DocumentID = 0, DocumentShopID = 0,CheckTemplateSetting;
         string resultText = "";
         string astrUrl = "";
-        string returnUrl = "";
 
         int TotalRecord = 0;
 
@@ -1220,7 +1190,6 @@ public partial class Inventory_DocumentTemplate_EditMultiMaterials : System.Web.
                     if (CheckTemplateSetting == 1)
                     {
                         decimal price;
-                        decimal Disc;
                         if (docData.DocumentTypeProperty.CanEditDocDetailOnlyAmount == 1)
                         {
                             price = Convert.ToDecimal(Request.Form["hdf_p_" + Convert.ToString(i)]);
