@@ -61,7 +61,7 @@ public class PageTests
         Query("SELECT productamount FROM docdetailtemp WHERE documentid=@p0 AND shopid=@p1 ORDER BY docdetailid", documentID, shopID)
             .Rows.Cast<DataRow>().Select(r => Convert.ToDecimal(r[0])).ToArray();
 
-    // Job 1 and 2: a new document from a template; gives the Action=2 query that the page redirects to, and the new document's id
+    // A new document from a template; gives the Action=2 query that the page redirects to, and the new document's id
     static string NewDocument(int documentTypeID, int templateID, int inventoryID, out int documentID)
     {
         var response = Send("Action=5&documentTypeID=" + documentTypeID + "&documentID=" + templateID + "&documentShopID=1&InvenID=" + inventoryID + "&requestFormID=X&RequestDocumentTypeID=17&TranferDocumentTypeID=1002");
